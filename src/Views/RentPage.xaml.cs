@@ -42,7 +42,7 @@ public partial class RentPage : ContentPage
         // one day. Example: 3 Mar to 6 Mar gives 3 days, so at 40.00 a day the total reads
         // $120.00.
         int days = Math.Max(1,
-            (int)(EndDatePicker.Date - StartDatePicker.Date).TotalDays);
+            (int)(EndDatePicker.Date - StartDatePicker.Date).Value.TotalDays);
         decimal total = days * _car.DailyRate;
         TotalLabel.Text = $"${total:F2}";
     }
@@ -51,7 +51,7 @@ public partial class RentPage : ContentPage
     {
         // Ensure end date is after start date
         if (EndDatePicker.Date <= StartDatePicker.Date)
-            EndDatePicker.Date = StartDatePicker.Date.AddDays(1);
+            EndDatePicker.Date = StartDatePicker.Date.Value.AddDays(1);
         UpdateTotal();
     }
 
@@ -73,7 +73,7 @@ public partial class RentPage : ContentPage
         {
             // Recomputed here rather than read from TotalLabel, so the saved amount uses the same
             // rule as the displayed total.
-            int days  = Math.Max(1, (int)(EndDatePicker.Date - StartDatePicker.Date).TotalDays);
+            int days  = Math.Max(1, (int)(EndDatePicker.Date - StartDatePicker.Date).Value.TotalDays);
             decimal total = days * _car.DailyRate;
 
             var rental = new Rental
@@ -82,8 +82,8 @@ public partial class RentPage : ContentPage
                 CustomerName  = NameEntry.Text.Trim(),
                 CustomerPhone = PhoneEntry.Text.Trim(),
                 CustomerEmail = EmailEntry.Text?.Trim(),
-                StartDate     = StartDatePicker.Date,
-                EndDate       = EndDatePicker.Date,
+                StartDate     = StartDatePicker.Date.Value,
+                EndDate       = EndDatePicker.Date.Value,
                 TotalAmount   = total,
                 Status        = "Active",
                 Notes         = NotesEditor.Text?.Trim(),
