@@ -27,10 +27,14 @@ public class LocalDbService
     public async Task<List<Car>> GetCarsAsync() =>
         await (await Db).Table<Car>().OrderBy(c => c.Make).ThenBy(c => c.Model).ToListAsync();
 
-    public async Task<List<Car>> SearchCarsAsync(string text) =>
-        await (await Db).Table<Car>()
-            .Where(c => c.Make.Contains(text) || c.Model.Contains(text) || c.Plate.Contains(text))
-            .OrderBy(c => c.Make).ThenBy(c => c.Model).ToListAsync();
+    /// <summary>Cars whose make, model or plate contains the text, ignoring case.</summary>
+    public async Task<List<Car>> SearchCarsAsync(string text)
+    {
+        var pattern = $"%{text}%";
+        return await (await Db).QueryAsync<Car>(
+            "SELECT * FROM cars WHERE make LIKE ? OR model LIKE ? OR plate LIKE ? ORDER BY make, model",
+            pattern, pattern, pattern);
+    }
 
     public async Task UpsertCarAsync(Car car) => await (await Db).InsertOrReplaceAsync(car);
 

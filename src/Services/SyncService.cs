@@ -16,6 +16,7 @@ public class SyncService
     private readonly MySqlService _remote;
     private readonly LocalDbService   _local;
     private bool _lastConnected;
+    private readonly SemaphoreSlim _syncGate = new(1, 1);
 
     public event Action<string>? StatusChanged;
     public event Action<bool>?   ConnectivityChanged;
@@ -26,8 +27,15 @@ public class SyncService
         _local  = local;
     }
 
-    // ── Full Sync ─────────────────────────────────────────────
+    // ── Full Sync: one at a time, so no booking is pushed twice ─
     public async Task<SyncResult> SyncAsync()
+    {
+        await _syncGate.WaitAsync();
+        try { return await RunSyncAsync(); }
+        finally { _syncGate.Release(); }
+    }
+
+    private async Task<SyncResult> RunSyncAsync()
     {
         var result = new SyncResult { StartedAt = DateTime.UtcNow };
 
