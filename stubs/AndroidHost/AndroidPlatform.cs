@@ -67,12 +67,19 @@ public sealed class AndroidPlatform
     public void Resume() => Invoke(() => ((IWindow)Window!).Resumed());
 
     // ── The main thread ───────────────────────────────────────
+    /// <summary>Runs the work on the main thread and returns once it and the page change it makes are done.</summary>
     public T Invoke<T>(Func<T> work)
     {
+        if (_looper.IsCurrent) return work();
         var done = new TaskCompletionSource<T>();
         _looper.Post(() =>
         {
-            try { done.SetResult(work()); }
+            try
+            {
+                var result = work();
+                ShowCurrentPage();
+                done.SetResult(result);
+            }
             catch (Exception ex) { done.SetException(ex); }
         });
         return done.Task.GetAwaiter().GetResult();
