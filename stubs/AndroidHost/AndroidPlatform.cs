@@ -5,7 +5,6 @@
 // (no native view, nothing is drawn), and alerts, which are printed and answered with their accept
 // button. It starts the app as MainApplication and MainActivity do, sends Appearing to the page
 // that becomes current, and hands typing and taps to the pages as the touch screen would.
-using System.Collections;
 using System.Collections.Concurrent;
 using System.Globalization;
 using System.Reflection;

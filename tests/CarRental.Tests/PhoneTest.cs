@@ -74,7 +74,7 @@ public abstract class PhoneTest : IDisposable
 public static class Server
 {
     private const string Connection =
-        "Server=127.0.0.1;Port=3306;Database=CalsaNex2015;User ID=carrental;Password=carrental;AllowUserVariables=True";
+        "Server=127.0.0.1;Port=3306;Database=CalsaNex2015;User ID=carrental;Password=carrental";
 
     public static object? Execute(string sql, params (string Name, object Value)[] parameters)
     {
