@@ -21,7 +21,6 @@ public sealed class AndroidPlatform
     private readonly TextWriter _out;
     private IMauiContext? _context;
 
-    public Application? App { get; private set; }
     public Window? Window { get; private set; }
     public Shell? Shell => Window?.Page as Shell;
     /// <summary>The page on screen: the one that last got Appearing.</summary>
@@ -51,7 +50,6 @@ public sealed class AndroidPlatform
     {
         var services = MauiProgram.CreateMauiApp().Services;   // MainApplication.CreateMauiApp
         var app = services.GetRequiredService<IApplication>();
-        App = (Application)app;
         _context = new MauiContext(new PhoneServices(services, ShowAlertAsync));
         Window = (Window)app.CreateWindow(new ActivationState(new MauiContext(services)));
         Window.Handler = new StandInHandler(_context);
