@@ -15,10 +15,15 @@ public class PageTests : PhoneTest
         WaitFor(() => Text("StatusLabel") == $"✓ {cars} cars", $"the fleet of {cars}");
     }
 
-    private static void Book(string name, string phone)
+    private static void OpenBooking()
     {
         Phone.Tap("Book", 1);
         WaitFor(() => Phone.CurrentPage is RentPage, "the booking page");
+    }
+
+    private static void Book(string name, string phone)
+    {
+        OpenBooking();
         Phone.Type("NameEntry", name);
         Phone.Type("PhoneEntry", phone);
         Phone.Tap("Confirm Booking");
@@ -68,8 +73,7 @@ public class PageTests : PhoneTest
         var corolla = Server.AddCar("Toyota", "Corolla", "ABC-123", 40);
         StartAndWaitForFleet(1);
 
-        Phone.Tap("Book", 1);
-        WaitFor(() => Phone.CurrentPage is RentPage, "the booking page");
+        OpenBooking();
         Phone.Type("StartDatePicker", "2027-03-03");
         Phone.Type("EndDatePicker", "2027-03-06");
         Assert.Equal("$120.00", Text("TotalLabel"));
@@ -92,8 +96,7 @@ public class PageTests : PhoneTest
     {
         Server.AddCar("Toyota", "Corolla", "ABC-123", 40);
         StartAndWaitForFleet(1);
-        Phone.Tap("Book", 1);
-        WaitFor(() => Phone.CurrentPage is RentPage, "the booking page");
+        OpenBooking();
         Assert.Equal("$40.00", Text("TotalLabel"));
 
         Phone.Type("StartDatePicker", "2027-03-06");
