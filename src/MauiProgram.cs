@@ -66,11 +66,11 @@ public class BackgroundSyncService : IDisposable
     }
 
     /// <summary>
-    /// Calling Start again replaces the timer without disposing the previous one, so both keep
-    /// firing.
+    /// Calling Start again disposes the previous timer before it starts a new one.
     /// </summary>
     public void Start()
     {
+        _timer?.Dispose();
         // The callback is async void to the timer, so a failure not caught here would go unlogged
         // by this handler. The first sync runs 5 seconds after Start.
         _timer = new System.Threading.Timer(async _ =>

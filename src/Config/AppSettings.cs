@@ -18,5 +18,5 @@ public static class AppSettings
     public static string MySqlConnectionString =>
         $"Server={MySqlHost};Port={MySqlPort};Database={MySqlDatabase};" +
         $"User ID={MySqlUser};Password={MySqlPassword};" +
-        $"Connection Timeout={MySqlTimeout};AllowPublicKeyRetrieval=True;SslMode=None;CharSet=utf8;";
+        $"Connection Timeout={MySqlTimeout};SslMode=Required;CharSet=utf8;";
 }

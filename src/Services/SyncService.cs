@@ -93,9 +93,9 @@ public class SyncService
                 try
                 {
                     var newId = await _remote.InsertRentalAsync(rental);
-                    await _remote.SetCarAvailabilityAsync(rental.CarId, false);
                     await _local.MarkRentalSyncedAsync(rental.Id, newId);
                     result.RentalsPushed++;
+                    await _remote.SetCarAvailabilityAsync(rental.CarId, false);
                 }
                 catch (Exception ex)
                 {

@@ -53,6 +53,25 @@ public class SyncTests : PhoneTest
     }
 
     [Fact]
+    public async Task A_booking_inserted_on_the_server_is_not_pushed_again_when_the_car_update_then_fails()
+    {
+        var corolla = Server.AddCar("Toyota", "Corolla", "ABC-123", 40);
+        var (sync, local) = Services();
+        await local.SaveRentalAsync(Booking(corolla));
+
+        // The server refuses the car's update, as a dropped connection would fail it.
+        Server.Execute("CREATE TRIGGER cars_refused BEFORE UPDATE ON cars FOR EACH ROW SIGNAL SQLSTATE '45000'");
+        SyncResult first;
+        try { first = await sync.SyncAsync(); }
+        finally { Server.Execute("DROP TRIGGER cars_refused"); }
+        await sync.SyncAsync();
+
+        Assert.False(first.Success);
+        Assert.Equal(1, Server.Count("SELECT COUNT(*) FROM rentals"));
+        Assert.True((await local.GetRentalsAsync()).Single().Synced);
+    }
+
+    [Fact]
     public async Task Sync_with_the_server_unreachable_reports_offline_and_changes_nothing()
     {
         var corolla = Server.AddCar("Toyota", "Corolla", "ABC-123", 40);
