@@ -20,16 +20,9 @@ public class MySqlService
     {
         try
         {
-            var conn = GetConnection();
-            try
-            {
-                await conn.OpenAsync();
-                return conn.State == System.Data.ConnectionState.Open;
-            }
-            finally
-            {
-                await conn.DisposeAsync();
-            }
+            await using var conn = GetConnection();
+            await conn.OpenAsync();
+            return conn.State == ConnectionState.Open;
         }
         catch
         {
@@ -42,30 +35,18 @@ public class MySqlService
     {
         var cars = new List<Car>();
 
-        var conn = GetConnection();
-        try
-        {
-            await conn.OpenAsync();
+        await using var conn = GetConnection();
+        await conn.OpenAsync();
 
-            var cmd = new MySqlCommand(@"
+        await using var cmd = new MySqlCommand(@"
             SELECT id, make, model, year, plate, category,
                    daily_rate, image_url, is_available, seats,
                    transmission, fuel_type, description, updated_at
             FROM cars
             ORDER BY make, model", conn);
-            try
-            {
-                var reader = await cmd.ExecuteReaderAsync();
-                try
-                {
-                    while (await reader.ReadAsync())
-                        cars.Add(ReadCar(reader));
-                }
-                finally { await reader.DisposeAsync(); }
-            }
-            finally { await cmd.DisposeAsync(); }
-        }
-        finally { await conn.DisposeAsync(); }
+        await using var reader = await cmd.ExecuteReaderAsync();
+        while (await reader.ReadAsync())
+            cars.Add(ReadCar(reader));
 
         return cars;
     }
@@ -75,33 +56,21 @@ public class MySqlService
     {
         var cars = new List<Car>();
 
-        var conn = GetConnection();
-        try
-        {
-            await conn.OpenAsync();
+        await using var conn = GetConnection();
+        await conn.OpenAsync();
 
-            var cmd = new MySqlCommand(@"
+        await using var cmd = new MySqlCommand(@"
             SELECT id, make, model, year, plate, category,
                    daily_rate, image_url, is_available, seats,
                    transmission, fuel_type, description, updated_at
             FROM cars
             WHERE updated_at > @since
             ORDER BY updated_at", conn);
-            try
-            {
-                cmd.Parameters.AddWithValue("@since", since);
+        cmd.Parameters.AddWithValue("@since", since);
 
-                var reader = await cmd.ExecuteReaderAsync();
-                try
-                {
-                    while (await reader.ReadAsync())
-                        cars.Add(ReadCar(reader));
-                }
-                finally { await reader.DisposeAsync(); }
-            }
-            finally { await cmd.DisposeAsync(); }
-        }
-        finally { await conn.DisposeAsync(); }
+        await using var reader = await cmd.ExecuteReaderAsync();
+        while (await reader.ReadAsync())
+            cars.Add(ReadCar(reader));
 
         return cars;
     }
@@ -109,12 +78,10 @@ public class MySqlService
     // ── Push a new rental booking to MySQL ────────────────────
     public async Task<int> InsertRentalAsync(Rental rental)
     {
-        var conn = GetConnection();
-        try
-        {
-            await conn.OpenAsync();
+        await using var conn = GetConnection();
+        await conn.OpenAsync();
 
-            var cmd = new MySqlCommand(@"
+        await using var cmd = new MySqlCommand(@"
             INSERT INTO rentals
                 (car_id, customer_name, customer_phone, customer_email,
                  start_date, end_date, total_amount, status, notes, created_at, updated_at)
@@ -122,45 +89,31 @@ public class MySqlService
                 (@carId, @name, @phone, @email,
                  @start, @end, @total, @status, @notes, NOW(), NOW());
             SELECT LAST_INSERT_ID();", conn);
-            try
-            {
-                cmd.Parameters.AddWithValue("@carId", rental.CarId);
-                cmd.Parameters.AddWithValue("@name", rental.CustomerName);
-                cmd.Parameters.AddWithValue("@phone", rental.CustomerPhone);
-                cmd.Parameters.AddWithValue("@email", (object?)rental.CustomerEmail ?? DBNull.Value);
-                cmd.Parameters.AddWithValue("@start", rental.StartDate);
-                cmd.Parameters.AddWithValue("@end", rental.EndDate);
-                cmd.Parameters.AddWithValue("@total", rental.TotalAmount);
-                cmd.Parameters.AddWithValue("@status", rental.Status);
-                cmd.Parameters.AddWithValue("@notes", (object?)rental.Notes ?? DBNull.Value);
+        cmd.Parameters.AddWithValue("@carId", rental.CarId);
+        cmd.Parameters.AddWithValue("@name", rental.CustomerName);
+        cmd.Parameters.AddWithValue("@phone", rental.CustomerPhone);
+        cmd.Parameters.AddWithValue("@email", (object?)rental.CustomerEmail ?? DBNull.Value);
+        cmd.Parameters.AddWithValue("@start", rental.StartDate);
+        cmd.Parameters.AddWithValue("@end", rental.EndDate);
+        cmd.Parameters.AddWithValue("@total", rental.TotalAmount);
+        cmd.Parameters.AddWithValue("@status", rental.Status);
+        cmd.Parameters.AddWithValue("@notes", (object?)rental.Notes ?? DBNull.Value);
 
-                var id = await cmd.ExecuteScalarAsync();
-                return Convert.ToInt32(id);
-            }
-            finally { await cmd.DisposeAsync(); }
-        }
-        finally { await conn.DisposeAsync(); }
+        var id = await cmd.ExecuteScalarAsync();
+        return Convert.ToInt32(id);
     }
 
     // ── Update a car's availability on MySQL ──────────────────
     public async Task SetCarAvailabilityAsync(int carId, bool available)
     {
-        var conn = GetConnection();
-        try
-        {
-            await conn.OpenAsync();
+        await using var conn = GetConnection();
+        await conn.OpenAsync();
 
-            var cmd = new MySqlCommand(
-                "UPDATE cars SET is_available = @v, updated_at = NOW() WHERE id = @id", conn);
-            try
-            {
-                cmd.Parameters.AddWithValue("@v", available);
-                cmd.Parameters.AddWithValue("@id", carId);
-                await cmd.ExecuteNonQueryAsync();
-            }
-            finally { await cmd.DisposeAsync(); }
-        }
-        finally { await conn.DisposeAsync(); }
+        await using var cmd = new MySqlCommand(
+            "UPDATE cars SET is_available = @v, updated_at = NOW() WHERE id = @id", conn);
+        cmd.Parameters.AddWithValue("@v", available);
+        cmd.Parameters.AddWithValue("@id", carId);
+        await cmd.ExecuteNonQueryAsync();
     }
 
     // ── Pull all rentals from MySQL ───────────────────────────
@@ -168,46 +121,34 @@ public class MySqlService
     {
         var rentals = new List<Rental>();
 
-        var conn = GetConnection();
-        try
-        {
-            await conn.OpenAsync();
+        await using var conn = GetConnection();
+        await conn.OpenAsync();
 
-            var cmd = new MySqlCommand(@"
+        await using var cmd = new MySqlCommand(@"
             SELECT id, car_id, customer_name, customer_phone, customer_email,
                    start_date, end_date, total_amount, status, notes, created_at, updated_at
             FROM rentals
             ORDER BY created_at DESC", conn);
-            try
+        await using var reader = await cmd.ExecuteReaderAsync();
+        while (await reader.ReadAsync())
+        {
+            rentals.Add(new Rental
             {
-                var reader = await cmd.ExecuteReaderAsync();
-                try
-                {
-                    while (await reader.ReadAsync())
-                    {
-                        rentals.Add(new Rental
-                        {
-                            Id = reader.GetInt32("id"),
-                            CarId = reader.GetInt32("car_id"),
-                            CustomerName = reader.GetString("customer_name"),
-                            CustomerPhone = reader.GetString("customer_phone"),
-                            CustomerEmail = reader.IsDBNull("customer_email") ? null : reader.GetString("customer_email"),
-                            StartDate = reader.GetDateTime("start_date"),
-                            EndDate = reader.GetDateTime("end_date"),
-                            TotalAmount = reader.GetDecimal("total_amount"),
-                            Status = reader.GetString("status"),
-                            Notes = reader.IsDBNull("notes") ? null : reader.GetString("notes"),
-                            CreatedAt = reader.GetDateTime("created_at"),
-                            UpdatedAt = reader.GetDateTime("updated_at"),
-                            Synced = true   // if it's on MySQL, it's synced
-                        });
-                    }
-                }
-                finally { await reader.DisposeAsync(); }
-            }
-            finally { await cmd.DisposeAsync(); }
+                Id = reader.GetInt32("id"),
+                CarId = reader.GetInt32("car_id"),
+                CustomerName = reader.GetString("customer_name"),
+                CustomerPhone = reader.GetString("customer_phone"),
+                CustomerEmail = reader.IsDBNull("customer_email") ? null : reader.GetString("customer_email"),
+                StartDate = reader.GetDateTime("start_date"),
+                EndDate = reader.GetDateTime("end_date"),
+                TotalAmount = reader.GetDecimal("total_amount"),
+                Status = reader.GetString("status"),
+                Notes = reader.IsDBNull("notes") ? null : reader.GetString("notes"),
+                CreatedAt = reader.GetDateTime("created_at"),
+                UpdatedAt = reader.GetDateTime("updated_at"),
+                Synced = true   // if it's on MySQL, it's synced
+            });
         }
-        finally { await conn.DisposeAsync(); }
 
         return rentals;
     }
