@@ -61,7 +61,7 @@ public class SyncService
         {
             var lastSync = await _local.GetLastCarSyncTimeAsync();
 
-            List<Models.Car> cars;
+            List<Car> cars;
             if (lastSync == DateTime.MinValue)
                 cars = await _remote.GetAllCarsAsync();
             else
@@ -70,7 +70,7 @@ public class SyncService
             await _local.UpsertCarsAsync(cars);
             result.CarsPulled = cars.Count;
 
-            await _local.LogSyncAsync(new Models.SyncLog
+            await _local.LogSyncAsync(new SyncLog
             {
                 Operation       = "Pull",
                 RecordsAffected = cars.Count,
@@ -80,7 +80,7 @@ public class SyncService
         catch (Exception ex)
         {
             result.Errors.Add($"Pull cars: {ex.Message}");
-            await _local.LogSyncAsync(new Models.SyncLog
+            await _local.LogSyncAsync(new SyncLog
             { Operation = "Pull", Success = false, Error = ex.Message });
         }
 
@@ -104,7 +104,7 @@ public class SyncService
             }
 
             if (result.RentalsPushed > 0)
-                await _local.LogSyncAsync(new Models.SyncLog
+                await _local.LogSyncAsync(new SyncLog
                 {
                     Operation = "Push",
                     RecordsAffected = result.RentalsPushed,

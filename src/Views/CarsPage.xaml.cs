@@ -1,5 +1,6 @@
 using CarRental.Models;
 using CarRental.Services;
+using CarRental.Helpers;
 
 namespace CarRental.Views;
 
@@ -12,13 +13,13 @@ public partial class CarsPage : ContentPage
 
     public CarsPage()
     {
-        CarRental.Helpers.CrashReporter.Save("CarsPage", "Constructor started");
+        CrashReporter.Save("CarsPage", "Constructor started");
         try
         {
             InitializeComponent();
-            _mysql = CarRental.Helpers.ServiceHelper.Get<MySqlService>();
-            _local = CarRental.Helpers.ServiceHelper.Get<LocalDbService>();
-            _sync = CarRental.Helpers.ServiceHelper.Get<SyncService>();
+            _mysql = ServiceHelper.Get<MySqlService>();
+            _local = ServiceHelper.Get<LocalDbService>();
+            _sync = ServiceHelper.Get<SyncService>();
 
             // StatusChanged may be raised off the UI thread, so the label update is marshalled to
             // the main thread.
@@ -31,9 +32,9 @@ public partial class CarsPage : ContentPage
                 Order = ToolbarItemOrder.Primary,
                 Command = new Command(async () => await SyncNowAsync())
             });
-            CarRental.Helpers.CrashReporter.Save("CarsPage", "Constructor completed OK");
+            CrashReporter.Save("CarsPage", "Constructor completed OK");
         }
-        catch (Exception ex) { CarRental.Helpers.CrashReporter.Save("CarsPage.Constructor", ex); throw; }
+        catch (Exception ex) { CrashReporter.Save("CarsPage.Constructor", ex); throw; }
     }
 
     /// <summary>
@@ -42,11 +43,11 @@ public partial class CarsPage : ContentPage
     protected override async void OnAppearing()
     {
         base.OnAppearing();
-        CarRental.Helpers.CrashReporter.Save("CarsPage", "OnAppearing");
+        CrashReporter.Save("CarsPage", "OnAppearing");
         try { await LoadDataAsync(); }
         catch (Exception ex)
         {
-            CarRental.Helpers.CrashReporter.Save("CarsPage.OnAppearing", ex);
+            CrashReporter.Save("CarsPage.OnAppearing", ex);
             StatusLabel.Text = "Error: " + ex.Message;
         }
     }
